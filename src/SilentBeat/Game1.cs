@@ -69,7 +69,7 @@ namespace SilentBeat
                 Exit();
             }
 
-            if (IsKeyJustPressed(Keys.Space) || IsButtonStartJustPressed())
+            if (IsButtonStartJustPressed())
             {
                 _isCounting = true;
                 _blipCount++;

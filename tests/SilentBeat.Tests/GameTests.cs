@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -22,9 +23,10 @@ namespace SilentBeat.Tests
             {
                 _held.AddRange(held);
                 typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { _held });
-                // MonoGame keeps the first thread that used it as its UI thread; a test may run on another.
+                // MonoGame runs one game a process: this one gets the test's thread as its UI thread, and sound anew.
                 typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
                     .GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.CurrentManagedThreadId);
+                typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             }
 
             // Runs Update at the game's fixed step (1/60 s) the given times, the keys held throughout.
@@ -47,6 +49,21 @@ namespace SilentBeat.Tests
             }
         }
 
+        // The game after its first frame and Enter, which starts the count.
+        private static TestGame Started()
+        {
+            var game = new TestGame();
+            game.RunOneFrame();
+            game.Step(1, Keys.Enter);
+            return game;
+        }
+
+        // The turn square at its flash: the player's colour within the blend's rounding.
+        private static bool IsFull(Color colour, Color pixel)
+        {
+            return Vector3.Distance(colour.ToVector3(), pixel.ToVector3()) < 0.02f;
+        }
+
         [Fact]
         public void TheGameStartsOnTheDarkBlueBoardWithTheLeftPlayersTurnSquare()
         {
@@ -60,6 +77,59 @@ namespace SilentBeat.Tests
             Assert.Equal(Board, game.Pixel(730, 100));
             Assert.Equal(Board, game.Pixel(380, 60));
             Assert.Equal(Board, game.Pixel(420, 60));
+        }
+
+        [Fact]
+        public void TheTurnSquareFlashesEachHalfSecondAndTheTurnPassesAfterEachLoopsDownbeat()
+        {
+            using var game = Started();
+            Assert.True(IsFull(Orange, game.Pixel(70, 100)));
+
+            var x = 70;
+            for (int beat = 1; beat <= 33; beat++)
+            {
+                game.Step(beat == 1 ? 28 : 29); // Enter's step was the count's first
+                Assert.False(IsFull(x == 70 ? Orange : Cream, game.Pixel(x, 100)), $"before beat {beat}");
+
+                game.Step(1); // the beat at beat / 2 seconds; the turn passes at 8.5 s and 16.5 s
+                x = beat < 17 || beat >= 33 ? 70 : 730;
+                Assert.True(IsFull(x == 70 ? Orange : Cream, game.Pixel(x, 100)), $"beat {beat}");
+                Assert.Equal(Board, game.Pixel(800 - x, 100));
+            }
+        }
+
+        [Fact]
+        public void AHitOnTheDownbeatScoresForThePlayerWhoseTurnItIs()
+        {
+            using var game = Started();
+
+            game.Step(478);
+            game.Step(1, Keys.Space); // 8 s, the left player's turn
+            Assert.NotEqual(Board, game.Pixel(380, 60));
+            Assert.Equal(Board, game.Pixel(420, 60));
+
+            game.Step(479);
+            game.Step(1, Keys.Space); // 16 s, the right player's turn
+            Assert.NotEqual(Board, game.Pixel(420, 60));
+            Assert.Equal(Board, game.Pixel(420, 90));
+            Assert.Equal(Board, game.Pixel(380, 90));
+        }
+
+        [Fact]
+        public void SpaceBeforeEnterOrOffTheDownbeatScoresNothingAndLeavesTheBeat()
+        {
+            using var game = new TestGame();
+            game.RunOneFrame();
+
+            game.Step(1, Keys.Space); // before Enter
+            Assert.False(IsFull(Orange, game.Pixel(70, 100)));
+
+            game.Step(1, Keys.Enter);
+            game.Step(448);
+            game.Step(1, Keys.Space); // 7.5 s, half a second before the downbeat
+            game.Step(30);
+            Assert.Equal(Board, game.Pixel(380, 60));
+            Assert.NotEqual(Board, game.Pixel(70, 100)); // at 8 s the turn is still the left player's
         }
 
         [Fact]
