@@ -21,8 +21,8 @@ namespace SilentBeat
         private Texture2D _rectPulseRight;
 
         private Color ColorBg = new Color(0, 48, 78, 1);
-        private Color ColorPlayerLeft = new Color(247, 127, 0, 1);
-        private Color ColorPlayerRight = new Color(234, 226, 183, 1);
+        private Color ColorPlayerLeft = new Color(247, 127, 0);
+        private Color ColorPlayerRight = new Color(234, 226, 183);
 
         private bool _isLeftTurn = true;
         private int _scoreLeft;
@@ -101,7 +101,7 @@ namespace SilentBeat
                     }
                 }
 
-                if (Math.Abs(_timer % 0.5) < 0.001)
+                if (Math.Abs(_timer % 0.5) < gameTime.ElapsedGameTime.TotalSeconds)
                 {
                     if (_blipCount == 1 && _timer > 1)
                     {
@@ -159,11 +159,11 @@ namespace SilentBeat
 
             if (_isLeftTurn)
             {
-                _spriteBatch.Draw(_rectPulseLeft, new Rectangle(20, 50, 100, 100), new Color(ColorPlayerLeft, _pulseAlpha));
+                _spriteBatch.Draw(_rectPulseLeft, new Rectangle(20, 50, 100, 100), ColorPlayerLeft * _pulseAlpha);
             }
             else
             {
-                _spriteBatch.Draw(_rectPulseRight, new Rectangle(windowWidth - 100 - 20, 50, 100, 100), new Color(ColorPlayerRight, _pulseAlpha));
+                _spriteBatch.Draw(_rectPulseRight, new Rectangle(windowWidth - 100 - 20, 50, 100, 100), ColorPlayerRight * _pulseAlpha);
             }
 
             var dirLeft = (windowWidth / 2) - 20 - 10;

@@ -58,21 +58,21 @@ namespace SilentBeat.Tests
             return game;
         }
 
-        // The turn square at its flash: the player's colour within the blend's rounding.
-        private static bool IsFull(Color colour, Color pixel)
+        // The turn square at the given pulse: the player's colour faded into the board, within the blend's rounding.
+        private static bool Shows(Color colour, float pulse, Color pixel)
         {
-            return Vector3.Distance(colour.ToVector3(), pixel.ToVector3()) < 0.02f;
+            return Vector3.Distance(Color.Lerp(Board, colour, pulse).ToVector3(), pixel.ToVector3()) < 0.02f;
         }
 
         [Fact]
-        public void TheGameStartsOnTheDarkBlueBoardWithTheLeftPlayersTurnSquare()
+        public void TheGameStartsOnTheDarkBlueBoard()
         {
             using var game = new TestGame();
             game.RunOneFrame(); // Initialize, LoadContent with Content/blip.xnb, the first Update and Draw
 
             Assert.Equal(Board, game.Pixel(400, 300));
-            Assert.NotEqual(Board, game.Pixel(20, 50));
-            Assert.NotEqual(Board, game.Pixel(119, 149));
+            Assert.Equal(Board, game.Pixel(20, 50)); // the turn square shows from the count's first flash
+            Assert.Equal(Board, game.Pixel(119, 149));
             Assert.Equal(Board, game.Pixel(120, 100));
             Assert.Equal(Board, game.Pixel(730, 100));
             Assert.Equal(Board, game.Pixel(380, 60));
@@ -83,19 +83,24 @@ namespace SilentBeat.Tests
         public void TheTurnSquareFlashesEachHalfSecondAndTheTurnPassesAfterEachLoopsDownbeat()
         {
             using var game = Started();
-            Assert.True(IsFull(Orange, game.Pixel(70, 100)));
+            Assert.True(Shows(Orange, 59 / 60f, game.Pixel(20, 50)));
+            Assert.True(Shows(Orange, 59 / 60f, game.Pixel(119, 149)));
 
             var x = 70;
             for (int beat = 1; beat <= 33; beat++)
             {
-                game.Step(beat == 1 ? 28 : 29); // Enter's step was the count's first
-                Assert.False(IsFull(x == 70 ? Orange : Cream, game.Pixel(x, 100)), $"before beat {beat}");
+                var steps = beat == 1 ? 28 : 29; // Enter's step was the count's first
+                game.Step(steps);
+                Assert.True(Shows(x == 70 ? Orange : Cream, 1 - (steps + 1) / 60f, game.Pixel(x, 100)), $"before beat {beat}");
 
                 game.Step(1); // the beat at beat / 2 seconds; the turn passes at 8.5 s and 16.5 s
                 x = beat < 17 || beat >= 33 ? 70 : 730;
-                Assert.True(IsFull(x == 70 ? Orange : Cream, game.Pixel(x, 100)), $"beat {beat}");
+                Assert.True(Shows(x == 70 ? Orange : Cream, 59 / 60f, game.Pixel(x, 100)), $"beat {beat}");
                 Assert.Equal(Board, game.Pixel(800 - x, 100));
             }
+
+            game.Step(30 * (1040 - 33)); // 520 s: the fixed step is a little over 1/60 s, so the beat falls ever later inside a step
+            Assert.True(Shows(Orange, 59 / 60f, game.Pixel(70, 100)), "beat 1040");
         }
 
         [Fact]
@@ -105,12 +110,12 @@ namespace SilentBeat.Tests
 
             game.Step(478);
             game.Step(1, Keys.Space); // 8 s, the left player's turn
-            Assert.NotEqual(Board, game.Pixel(380, 60));
+            Assert.Equal(Orange, game.Pixel(380, 60));
             Assert.Equal(Board, game.Pixel(420, 60));
 
             game.Step(479);
             game.Step(1, Keys.Space); // 16 s, the right player's turn
-            Assert.NotEqual(Board, game.Pixel(420, 60));
+            Assert.Equal(Cream, game.Pixel(420, 60));
             Assert.Equal(Board, game.Pixel(420, 90));
             Assert.Equal(Board, game.Pixel(380, 90));
         }
@@ -122,7 +127,7 @@ namespace SilentBeat.Tests
             game.RunOneFrame();
 
             game.Step(1, Keys.Space); // before Enter
-            Assert.False(IsFull(Orange, game.Pixel(70, 100)));
+            Assert.Equal(Board, game.Pixel(70, 100));
 
             game.Step(1, Keys.Enter);
             game.Step(448);
