@@ -166,16 +166,16 @@ namespace SilentBeat
                 _spriteBatch.Draw(_rectPulseRight, new Rectangle(windowWidth - 100 - 20, 50, 100, 100), ColorPlayerRight * _pulseAlpha);
             }
 
-            var dirLeft = (windowWidth / 2) - 20 - 10;
-            var dirRight = (windowWidth / 2) + 10;
+            var scoreColumnLeft = (windowWidth / 2) - 20 - 10;
+            var scoreColumnRight = (windowWidth / 2) + 10;
 
             for (int i = 0; i < _scoreLeft; i++)
             {
-                _spriteBatch.Draw(_rectPulseLeft, new Rectangle(dirLeft, 50 + i * 30, 20, 20), ColorPlayerLeft);
+                _spriteBatch.Draw(_rectPulseLeft, new Rectangle(scoreColumnLeft, 50 + i * 30, 20, 20), ColorPlayerLeft);
             }
             for (int i = 0; i < _scoreRight; i++)
             {
-                _spriteBatch.Draw(_rectPulseRight, new Rectangle(dirRight, 50 + i * 30, 20, 20), ColorPlayerRight);
+                _spriteBatch.Draw(_rectPulseRight, new Rectangle(scoreColumnRight, 50 + i * 30, 20, 20), ColorPlayerRight);
             }
 
             _spriteBatch.End();
